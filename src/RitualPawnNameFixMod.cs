@@ -22,17 +22,17 @@ namespace RitualPawnNameFix
 
         static RitualPawnNameFixMod()
         {
-            var h = new Harmony("Modder.RitualPawnNameFix");
-            var mi = typeof(PawnRoleSelectionWidgetBase<PsychicRitualRoleDef>)
+            var harmony = new Harmony("Modder.RitualPawnNameFix");
+            var portraitMethod = typeof(PawnRoleSelectionWidgetBase<PsychicRitualRoleDef>)
                 .GetMethod("DrawPawnPortraitInternal", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (mi != null)
-                h.Patch(mi, transpiler: new HarmonyMethod(typeof(RitualPawnNameFixMod), nameof(Transpiler_Portrait)));
+            if (portraitMethod != null)
+                harmony.Patch(portraitMethod, transpiler: new HarmonyMethod(typeof(RitualPawnNameFixMod), nameof(Transpiler_Portrait)));
             else
                 Log.Warning("[RitualPawnNameFix] DrawPawnPortraitInternal not found");
 
-            var mi2 = AccessTools.Method(typeof(PawnRoleSelectionWidgetBase<PsychicRitualRoleDef>), "DrawRoleGroup");
-            if (mi2 != null)
-                h.Patch(mi2, transpiler: new HarmonyMethod(typeof(RitualPawnNameFixMod), nameof(Transpiler_Group)));
+            var groupMethod = AccessTools.Method(typeof(PawnRoleSelectionWidgetBase<PsychicRitualRoleDef>), "DrawRoleGroup");
+            if (groupMethod != null)
+                harmony.Patch(groupMethod, transpiler: new HarmonyMethod(typeof(RitualPawnNameFixMod), nameof(Transpiler_Group)));
             else
                 Log.Warning("[RitualPawnNameFix] DrawRoleGroup not found");
 
